@@ -10,6 +10,14 @@ using Soneta.Business.Db;
 
 namespace Soneta.Business {
 
+	internal static class Slownik {
+		/// <summary>Wartość dla klucza, tworzona przy pierwszym użyciu.</summary>
+		internal static V Daj<V>(this Dictionary<Type, V> slownik, Type klucz) where V : new() {
+			if (!slownik.TryGetValue(klucz, out var wartosc)) slownik[klucz] = wartosc = new V();
+			return wartosc;
+		}
+	}
+
 	/// <summary>Część wiersza kopiowana razem z nim (adres, numer, ...).</summary>
 	public abstract class Rekord {
 		internal Rekord Kopia() => (Rekord)MemberwiseClone();
@@ -170,14 +178,10 @@ namespace Soneta.Business {
 
 		internal SortedDictionary<int, Row> Mapa(Type tabela) {
 			Sprawdz();
-			if (!mapa.TryGetValue(tabela, out var wiersze)) mapa[tabela] = wiersze = new SortedDictionary<int, Row>();
-			return wiersze;
+			return mapa.Daj(tabela);
 		}
 
-		private HashSet<int> Usuniete(Type tabela) {
-			if (!usuniete.TryGetValue(tabela, out var numery)) usuniete[tabela] = numery = new HashSet<int>();
-			return numery;
-		}
+		private HashSet<int> Usuniete(Type tabela) => usuniete.Daj(tabela);
 
 		internal void Zamknij(Transakcja transakcja) {
 			transakcja.Otwarta = false;

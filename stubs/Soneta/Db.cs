@@ -27,10 +27,7 @@ namespace Soneta.Business.Db {
 		/// <summary>Baza pozostaje zarejestrowana z danymi; nie ma połączenia do zwolnienia.</summary>
 		public void Dispose() { }
 
-		internal SortedDictionary<int, Row> Tabela(Type tabela) {
-			if (!tabele.TryGetValue(tabela, out var wiersze)) tabele[tabela] = wiersze = new SortedDictionary<int, Row>();
-			return wiersze;
-		}
+		internal SortedDictionary<int, Row> Tabela(Type tabela) => tabele.Daj(tabela);
 	}
 
 	/// <summary>Zalogowany operator.</summary>

@@ -113,17 +113,19 @@ namespace Soneta.Handel {
 
 		/// <summary>Cena x (1 - Rabat); ustawiona wyznacza rabat względem ceny.</summary>
 		public DoubleCy CenaPoRabacie {
-			get => new DoubleCy((double)((decimal)Cena.Value * (1 - (decimal)Rabat)));
+			get => new DoubleCy((double)CenaPoRabacieKwota);
 			set {
 				if (Cena.Value == 0) Cena = value;
 				Rabat = new Percent(Cena.Value == 0 ? 0 : 1 - (decimal)value.Value / (decimal)Cena.Value);
 			}
 		}
 
+		private decimal CenaPoRabacieKwota => (decimal)Cena.Value * (1 - (decimal)Rabat);
+
 		/// <summary>Ilość x cena po rabacie, w groszach: netto, albo brutto dla dokumentu liczonego od brutto.</summary>
 		public SumaVAT Suma {
 			get {
-				var wartosc = Grosze((decimal)Ilosc.Value * (decimal)Cena.Value * (1 - (decimal)Rabat));
+				var wartosc = Grosze((decimal)Ilosc.Value * CenaPoRabacieKwota);
 				var stawka = Towar == null ? 0m : (decimal)Towar.StawkaVat;
 				if (Dokument.LiczonaOd == SposobLiczeniaVAT.Brutto) {
 					var vatBrutto = Grosze(wartosc * stawka / (1 + stawka));
