@@ -105,11 +105,11 @@ namespace ZenneTix
                 {                    
                     naleznosc = (Naleznosc)dokument.Platnosci.GetNext();
                     // zapłata gotówką
-                    if ((naleznosc != null) && (SposobZaplaty == "G") && (TerminZaplaty == 0))
+                    if ((naleznosc != null) && (SposobZaplaty == "G") && (TerminZaplaty == 0) && !bBufor)
                     {
-                        // The cash desk is taken from the payment's EwidencjaSP, so Kasa or KasaId
-                        // must be set before Save; a new report is opened on the document date for
-                        // the receipt.
+                        // Only a sale that is to be approved gets its receipt. The cash desk is taken
+                        // from the payment's EwidencjaSP, so Kasa or KasaId must be set before Save;
+                        // a new report is opened on the document date for the receipt.
                         wplata = new Wplata(dokument, ((Soneta.Kasa.Kasa)(object)naleznosc.EwidencjaSP).NowyRaport(dokument, dokument.Data));
                         mscenova.kasamodule.Zaplaty.AddRow(wplata);
                         wplata.Podmiot = dokument.Kontrahent;

@@ -259,7 +259,7 @@ namespace ZenneTix
         public FenlevelRozliczenieKa Rozliczenie()
         {
             // Returns the shared settlement object bound to this document. A settlement still
-            // pending from an earlier call is dropped, which sets bAll to false.
+            // pending from an earlier call on this document is dropped, which sets bAll to false.
             return FenlevelRozliczenieKa.getInstance(this);
         }
 

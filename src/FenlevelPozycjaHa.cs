@@ -51,10 +51,10 @@ namespace ZenneTix
 				instance = new FenlevelPozycjaHa();
 			}
 
-			// The parent is assigned before Delete. If a line is still pending, Delete writes bAll
-			// = false on this parent, not on the previous one.
-			instance.mscdokumentha = parent;
+			// A line still pending is dropped against the parent it was made for, before the new
+			// parent is assigned.
 			instance.Delete();
+			instance.mscdokumentha = parent;
   			
 			try
  			{
@@ -139,8 +139,9 @@ namespace ZenneTix
 				{
 				}
 
-                // A dropped line marks the whole parent document as incomplete.
-                mscdokumentha.bAll = false;
+                // A dropped line marks the parent incomplete while the parent still holds the line's
+                // document; a line left from a document that is gone leaves the one now built alone.
+                if (pozycja.Dokument == mscdokumentha.dokument) mscdokumentha.bAll = false;
 
 				pozycja = null;
 			}
@@ -361,13 +362,12 @@ namespace ZenneTix
 		{
 			get
 			{
-                // Reads and writes the item's own Opis, not a field of this line, so the change
-                // applies to the item record.
-                return pozycja.Towar.Opis;
+                // The line's own Opis; the item record is left as it is.
+                return pozycja.Opis;
 			}
 			set
 			{
-                pozycja.Towar.Opis = value;
+                pozycja.Opis = value;
 			}
 		}
 
@@ -383,12 +383,12 @@ namespace ZenneTix
         {
             get
             {
-                // Like Opis, this goes to the item's Note, not to the line.
-                return pozycja.Towar.Note;
+                // Like Opis, this is the line's own Note, not the item's.
+                return pozycja.Note;
             }
             set
             {
-                pozycja.Towar.Note = value;
+                pozycja.Note = value;
             }
         }
 

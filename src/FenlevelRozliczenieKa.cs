@@ -57,10 +57,10 @@ namespace ZenneTix
                 instance = new FenlevelRozliczenieKa();
             }
 
-            instance.mscdokumentka = parent;
-            // The parent is assigned before Delete, so a settlement still pending marks this
-            // parent as incomplete.
+            // A settlement still pending is dropped against the parent it was made for, before
+            // the new parent is assigned.
             instance.Delete();
+            instance.mscdokumentka = parent;
 
             try
             {
@@ -91,11 +91,6 @@ namespace ZenneTix
 
             try
             {
-                // The payment's document number and a " , " separator are appended before anything
-                // else. For example, "" with FV/1 gives "FV/1 , ". The text stays even if a later
-                // step fails, because it lives on the parent document.
-                mscdokumentka.ZaplataZa = mscdokumentka.ZaplataZa + platnosc.NumerDokumentu + " , ";
-
                 if (rozliczenie != null )
                 {
                     // The settlement is added to the session table here, not when it is created in
@@ -109,6 +104,10 @@ namespace ZenneTix
 
                 this.mscdokumentka.mscenova.session.Events.Invoke();
                 this.mscdokumentka.mscenova.session.Verifiers.VerifyAllErrors();
+
+                // The payment's document number and a " , " separator are appended only once the
+                // settlement is verified. For example, "" with FV/1 gives "FV/1 , ".
+                mscdokumentka.ZaplataZa = mscdokumentka.ZaplataZa + platnosc.NumerDokumentu + " , ";
 
                 // Clearing rozliczenie before the finally block keeps the saved settlement and
                 // leaves the parent's bAll alone. On failure, Delete removes it and sets bAll to
@@ -148,9 +147,10 @@ namespace ZenneTix
                 {
                 }
 
-                // An unsaved settlement that is dropped marks the parent document as incomplete.
-                // Save on the parent then throws unless ForceSave is set.
-                mscdokumentka.bAll = false;
+                // An unsaved settlement that is dropped marks the parent document as incomplete
+                // when it was made for that document. Save on the parent then throws unless
+                // ForceSave is set.
+                if (rozliczenie.Zaplata.Dokument == mscdokumentka.zaplata) mscdokumentka.bAll = false;
 
                 rozliczenie = null;
                 platnosc = null;
@@ -238,7 +238,7 @@ namespace ZenneTix
             set
             {
                 // 0 removes any pending settlement and clears the payment. Unlike Delete, this
-                // does not change the parent's bAll.
+                // does not change the parent's bAll, and a later Delete has nothing left to drop.
                 if (value == 0)
                 {
                     if (rozliczenie != null)
@@ -252,6 +252,7 @@ namespace ZenneTix
                         }
                     }
 
+                    rozliczenie = null;
                     platnosc = null;
                     return;
                 }
@@ -315,6 +316,7 @@ namespace ZenneTix
                         }
                     }
 
+                    rozliczenie = null;
                     platnosc = null;
                     return;
                 }

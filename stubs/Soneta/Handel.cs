@@ -110,6 +110,8 @@ namespace Soneta.Handel {
 		public Quantity Ilosc { get; set; }
 		public DoubleCy Cena { get; set; }
 		public Percent Rabat { get; set; }
+		public string Opis { get; set; } = "";
+		public string Note { get; set; } = "";
 
 		/// <summary>Cena x (1 - Rabat); ustawiona wyznacza rabat względem ceny.</summary>
 		public DoubleCy CenaPoRabacie {

@@ -34,6 +34,7 @@ namespace ZenneTix.Tests {
 			var druga = Pozycja(fv, "ZESZYT", 1, 50, 10);
 			Assert.Equal(45, druga.CenaPoRabacie);
 			druga.Opis = "zeszyt A5";
+			druga.Notatki = "linia";
 			druga.Save();
 			Assert.True(druga.Ok);
 			Assert.Equal((65, 14.95, 79.95, 2), (fv.Netto, fv.VAT, fv.Brutto, fv.Liczba));
@@ -51,7 +52,8 @@ namespace ZenneTix.Tests {
 			Assert.Equal(new[] { "DLUGOPIS", "ZESZYT" }, dokument.Pozycje.Select(p => p.Towar.Kod));
 			Assert.Equal(("Z/7", "opis", "notatka", "P1"), (dokument.Obcy.Numer, dokument.Opis, dokument.Note, dokument.Features["Projekt"]));
 			Assert.Equal((new DateTime(2026, 12, 1), new DateTime(2026, 12, 8)), ((DateTime)dokument.DataOperacji, (DateTime)dokument.Dostawa.Termin));
-			Assert.Equal("zeszyt A5", TowaryModule.GetInstance(sesja).Towary.WgKodu["ZESZYT"].Opis);
+			var zeszyt = TowaryModule.GetInstance(sesja).Towary.WgKodu["ZESZYT"];
+			Assert.Equal(("zeszyt A5", "linia", "", ""), (dokument.Pozycje.Last().Opis, dokument.Pozycje.Last().Note, zeszyt.Opis, zeszyt.Note));
 			var naleznosc = (Naleznosc)dokument.Platnosci.Single();
 			Assert.Equal(("FV/2", 79.95m, 14, 2), (naleznosc.NumerDokumentu, naleznosc.Kwota.Value, naleznosc.TerminDni, naleznosc.SposobZaplaty.ID));
 		}
@@ -84,17 +86,20 @@ namespace ZenneTix.Tests {
 		[Fact]
 		public void CashSaleBooksItsReceiptInTheDesksReportForTheDocumentDate() {
 			Kontrahent("ABC", "G", 0);
-			var fv = enova.DokumentHa("FV", false);
-			fv.Kontrahent = "ABC";
-			fv.Data = new DateTime(2026, 12, 3);
-			Pozycja(fv, "DLUGOPIS", 2, 10).Save();
-			Pozycja(fv, "ZESZYT", 1, 50, 10).Save();
-			fv.SposobZaplaty = "G";
-			fv.TerminZaplaty = 0;
-			fv.Kasa = "KASA";
-			Assert.Equal(1, fv.KasaId);
-			fv.Bufor = false;
-			fv.Save();
+			// Only the approved sale books a receipt; the one left in the buffer does not.
+			foreach (var bufor in new[] { true, false }) {
+				var fv = enova.DokumentHa("FV", false);
+				fv.Kontrahent = "ABC";
+				fv.Data = new DateTime(2026, 12, 3);
+				Pozycja(fv, "DLUGOPIS", 2, 10).Save();
+				Pozycja(fv, "ZESZYT", 1, 50, 10).Save();
+				fv.SposobZaplaty = "G";
+				fv.TerminZaplaty = 0;
+				fv.Kasa = "KASA";
+				Assert.Equal(1, fv.KasaId);
+				fv.Bufor = bufor;
+				fv.Save();
+			}
 			enova.Save();
 
 			using var sesja = Odczyt();
@@ -132,6 +137,15 @@ namespace ZenneTix.Tests {
 			var dokument = Zapisany(sesja, "FV");
 			Assert.Equal((StanDokumentuHandlowego.Bufor, 1), (dokument.Stan, dokument.Pozycje.Count));
 			Assert.StartsWith("[DOKUMENT NIEPEŁNY", dokument.Opis);
+		}
+
+		[Fact]
+		public void LineLeftFromAnEarlierDocumentDoesNotMarkTheNextIncomplete() {
+			Pozycja(enova.DokumentHa("FV", false), "DLUGOPIS", 1, 10);
+			var fv = enova.DokumentHa("FV", false);
+			Pozycja(fv, "ZESZYT", 1, 10).Save();
+			fv.Save();
+			Assert.True(fv.Ok && fv.All);
 		}
 
 		[Fact]

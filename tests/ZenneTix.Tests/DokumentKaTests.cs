@@ -100,6 +100,22 @@ namespace ZenneTix.Tests {
 		}
 
 		[Fact]
+		public void SettlementLeftFromAnEarlierDocumentOrClearedDoesNotMarkTheDocumentIncomplete() {
+			Kontrahent("ABC");
+			var fv = Faktura("ABC");
+			var kp = Dokument("KP", "ABC", 10);
+			Rozliczenie(kp, fv, 10);
+			kp.Save();
+			foreach (var wyczysc in new Action<FenlevelRozliczenieKa>[] { r => r.PlatnoscId = 0, r => r.Platnosc = " " }) {
+				kp = Dokument("KP", "ABC", 10);
+				wyczysc(Rozliczenie(kp, fv, 10));
+				kp.Rozliczenie();
+				Assert.True(kp.All);
+				kp.Save();
+			}
+		}
+
+		[Fact]
 		public void UnknownDeskOrDefinitionOfAnotherTypeThrows() {
 			Assert.Throws<InvalidOperationException>(() => enova.DokumentKa("KP", "BANK", DateTime.Today));
 			Assert.Throws<InvalidOperationException>(() => enova.DokumentKa("FV", "KASA", DateTime.Today));
