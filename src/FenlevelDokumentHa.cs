@@ -198,12 +198,12 @@ namespace ZenneTix
                 switch (mscenova.handelmodule.DefDokHandlowych.WgSymbolu[value].Kategoria)
                 {
                     case KategoriaHandlowa.Sprzedaz :
-                    case (KategoriaHandlowa)102 :
-                    case (KategoriaHandlowa)104 :
-                    case (KategoriaHandlowa)106 :
-                    case (KategoriaHandlowa)107 :
-                    case (KategoriaHandlowa)302 :
-                    case (KategoriaHandlowa)310 :
+                    case KategoriaHandlowa.PrzyjecieMagazynowe :
+                    case KategoriaHandlowa.WydanieMagazynowe :
+                    case KategoriaHandlowa.PrzesuniecieMiedzymagazynowe :
+                    case KategoriaHandlowa.PrzyjecieMiedzymagazynowe :
+                    case KategoriaHandlowa.ZamowienieOdbiorcy :
+                    case KategoriaHandlowa.RezerwacjaOdbiorcy :
                         break;
                     default :
                         throw new InvalidOperationException("Bladna kategoria definicji dokumentu o symbolu: '" + value + "'");
