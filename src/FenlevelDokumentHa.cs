@@ -93,7 +93,7 @@ namespace ZenneTix
                     if (bForceSave)
                     {
                         bBufor = true;
-                        dokument.Opis = ("[DOKUMENT NIEPEŁNY: Nie udało się wprowadzić wszystkich pozycji.]\r\n" + (string)dokument.Opis).Trim();
+                        dokument.Opis = ("[DOKUMENT NIEPEŁNY: Nie udało się wprowadzić wszystkich pozycji.]\r\n" + dokument.Opis).Trim();
                     }
                     else throw new InvalidOperationException("Nie udało się wprowadzić wszystkich pozycji.");
                 }
@@ -110,7 +110,7 @@ namespace ZenneTix
                         // Only a sale that is to be approved gets its receipt. The cash desk is taken
                         // from the payment's EwidencjaSP, so Kasa or KasaId must be set before Save;
                         // a new report is opened on the document date for the receipt.
-                        wplata = new Wplata(dokument, ((Soneta.Kasa.Kasa)(object)naleznosc.EwidencjaSP).NowyRaport(dokument, dokument.Data));
+                        wplata = new Wplata(dokument, ((Soneta.Kasa.Kasa)naleznosc.EwidencjaSP).NowyRaport(dokument, dokument.Data));
                         mscenova.kasamodule.Zaplaty.AddRow(wplata);
                         wplata.Podmiot = dokument.Kontrahent;
                         wplata.SposobZaplaty = naleznosc.SposobZaplaty;
@@ -132,7 +132,7 @@ namespace ZenneTix
                     dokument.Stan = bBufor ? StanDokumentuHandlowego.Bufor : StanDokumentuHandlowego.Zatwierdzony;
                     // The failure reason is prepended to the description so the faulty document
                     // can be recognised after it is saved.
-                    dokument.Opis = ("[DOKUMENT WADLIWY: " + blad.Message + "]\r\n" + (string)dokument.Opis).Trim();
+                    dokument.Opis = ("[DOKUMENT WADLIWY: " + blad.Message + "]\r\n" + dokument.Opis).Trim();
                 }
                 // zatwierdzenie
                 transaction.Commit();
@@ -484,12 +484,12 @@ namespace ZenneTix
                 // All payment properties act on the first payment only; before positions give the
                 // document a value there may be none, and the getters then return their empty
                 // value.
-                try {return ((Platnosc)(Naleznosc)dokument.Platnosci.GetNext()).TerminDni;}
+                try {return ((Naleznosc)dokument.Platnosci.GetNext()).TerminDni;}
                 catch (Exception) {return 0;}
             }
             set
             {                
-                try {((Platnosc)(Naleznosc)dokument.Platnosci.GetNext()).TerminDni = value;}
+                try {((Naleznosc)dokument.Platnosci.GetNext()).TerminDni = value;}
                 catch (Exception e) {throw new InvalidOperationException("Nie można zmienić terminu zapłaty. " + e.Message);}                
             }
         }
@@ -517,16 +517,16 @@ namespace ZenneTix
             [Description("Kasa (ewidencja ŚP) symbol.\r\nUWAGA! Ustawić wyłącznie jeśli wartość dokumentu jest większa od 0 (po ustaleniu SposobZaplaty).\r\nUWAGA! Dotyczy wyłącznie dokumentów Sprzedaż.")]
             get
             {
-                try {return ((Platnosc)(Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP.Symbol;}
+                try {return ((Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP.Symbol;}
                 catch (Exception) {return "";}
             }
             set
             {
                 int kasaid;                
                 // The first cash desk found under the symbol is used.
-                try {kasaid = ((Row)mscenova.kasamodule.EwidencjeSP.WgSymbolu[value].GetNext()).ID;}
+                try {kasaid = mscenova.kasamodule.EwidencjeSP.WgSymbolu[value].GetNext().ID;}
                 catch(Exception e) {throw new InvalidOperationException("Nie odnaleziono kasy o symbolu: '" + value + "'. " + e.Message);}
-                try {((Platnosc)(Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP = mscenova.kasamodule.EwidencjeSP[kasaid];}
+                try {((Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP = mscenova.kasamodule.EwidencjeSP[kasaid];}
                 catch (Exception e) {throw new InvalidOperationException("Nie można zmienić kasy. " + e.Message);}                
             }
         }
@@ -535,7 +535,7 @@ namespace ZenneTix
             [Description("Kasa (ewidencja ŚP) ID.\r\nUWAGA! Ustawić wyłącznie jeśli wartość dokumentu jest większa od 0 (po ustaleniu SposobZaplaty).\r\nUWAGA! Dotyczy wyłącznie dokumentów Sprzedaż.")]
             get
             {
-                try {return ((Platnosc)(Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP.ID;}
+                try {return ((Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP.ID;}
                 catch (Exception) {return 0;}
             }
             set
@@ -543,7 +543,7 @@ namespace ZenneTix
                 int kasaid;                
                 try {kasaid = mscenova.kasamodule.EwidencjeSP[value].ID;}
                 catch(Exception e) {throw new InvalidOperationException("Nie odnaleziono kasy o ID: '" + value + "'. " + e.Message);}
-                try {((Platnosc)(Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP = mscenova.kasamodule.EwidencjeSP[kasaid];}
+                try {((Naleznosc)dokument.Platnosci.GetNext()).EwidencjaSP = mscenova.kasamodule.EwidencjeSP[kasaid];}
                 catch (Exception e) {throw new InvalidOperationException("Nie można zmienić kasy. " + e.Message);}                
             }
         }
