@@ -463,12 +463,11 @@ namespace ZenneTix
                 int sposid;                
                 try
                 {                    
-                    String sposoby = "GP~CK";
                     // Reverse of the getter: the first letter of value is looked up
                     // case-insensitively and its position plus one is taken as the payment method
                     // key, so "p" gives key 2. An empty string makes value[0] throw, which
                     // surfaces as "not found".
-                    sposid = mscenova.kasamodule.SposobyZaplaty[sposoby.IndexOf(value[0].ToString(), StringComparison.OrdinalIgnoreCase) + 1].ID;                                                    
+                    sposid = mscenova.kasamodule.SposobyZaplaty["GP~CK".IndexOf(value[0].ToString(), StringComparison.OrdinalIgnoreCase) + 1].ID;                                                    
                 }
                 catch(Exception e) {throw new InvalidOperationException("Nie odnaleziono sposobu zapłaty dla: '" + value + "'. " + e.Message);}
                 try {((Naleznosc)dokument.Platnosci.GetNext()).SposobZaplaty = mscenova.kasamodule.SposobyZaplaty[sposid];}
